@@ -292,7 +292,7 @@ namespace JALRAVIO.Cameras
 
         public Status Checktatus()
         {
-            return Status.INITIALED;
+            return status;
         }
 
         Boolean Reconnect(string source)
@@ -308,7 +308,7 @@ namespace JALRAVIO.Cameras
 
         public double GetExposureTime()
         {
-            return 0;
+            return _setting.ExposureTimeCurrent;
         }
 
         public void SetExposureTime(double dExposureTime = 800)
@@ -363,7 +363,7 @@ namespace JALRAVIO.Cameras
 
         public double GetFps()
         {
-            return 0;
+            return _setting.Fps;
         }
 
         public double GetPixelSize()
@@ -378,11 +378,40 @@ namespace JALRAVIO.Cameras
 
         public void SetBalance(string color, uint value)
         {
-
+            // A simulated camera has nothing to write to.
+            if (IsSimulated) return;
+            switch (color)
+            {
+                case "Red":
+                case "Green":
+                case "Blue":
+                    device.RemoteNodeList["BalanceRatioSelector"].Value = color;
+                    device.RemoteNodeList["BalanceRatio"].Value = (double)value;
+                    break;
+                case "BlackLevel":
+                case "Saturation":
+                case "Hue":
+                    device.RemoteNodeList[color].Value = (double)value;
+                    break;
+            }
         }
 
         public int GetBalance(string color)
         {
+            // As for the Hikvision part: simulated, or an unknown name, gives 0.
+            if (IsSimulated) return 0;
+            switch (color)
+            {
+                case "Red":
+                case "Green":
+                case "Blue":
+                    device.RemoteNodeList["BalanceRatioSelector"].Value = color;
+                    return Convert.ToInt32(device.RemoteNodeList["BalanceRatio"].Value);
+                case "BlackLevel":
+                case "Saturation":
+                case "Hue":
+                    return Convert.ToInt32(device.RemoteNodeList[color].Value);
+            }
             return 0;
         }
 

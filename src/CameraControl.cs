@@ -92,7 +92,7 @@ namespace JALRAVIO.Cameras
         /// <summary>
         /// 设置颜色变量
         /// </summary>
-        /// <param name="color">想要设置的颜色 取值范围（“R”，“G”，“B”）</param>
+        /// <param name="color">想要设置的颜色 取值范围（“Red”，“Green”，“Blue”，“BlackLevel”，“Saturation”，“Hue”）</param>
         /// <param name="value">设置的值，取值范围取决于相机，目前海康都是0-1000</param>
         public void SetColorBalance(string color, int value)
         {
@@ -103,7 +103,7 @@ namespace JALRAVIO.Cameras
         /// <summary>
         /// 获取当前颜色的值
         /// </summary>
-        /// <param name="color">想要设置的颜色 取值范围（“R”，“G”，“B”）</param>
+        /// <param name="color">想要获取的颜色 取值范围（“Red”，“Green”，“Blue”，“BlackLevel”，“Saturation”，“Hue”）</param>
         public int GetColorBalance(string color)
         {
             return _camera.GetBalance(color);

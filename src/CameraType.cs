@@ -24,6 +24,11 @@ namespace JALRAVIO.Cameras
         /// </summary>
         Hikvision,
 
+        /// <summary>
+        /// 自动：有海康相机用海康，否则用堡盟
+        /// </summary>
+        Auto,
+
 
 
 

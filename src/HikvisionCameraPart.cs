@@ -5,11 +5,11 @@ using System.Threading;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.IO;
-using JALRAVIO.Parts;
-using JALRAVIO.Entity.Cameras;
+using VI.Parts;
+using VI.Entity.Cameras;
 using MvCamCtrl.NET;
-using JALRAVIO.Core;
-using JALRAVIO.Entity;
+using VI.Core;
+using VI.Entity;
 using MyCamera = MvCamCtrl.NET.MyCamera;
 
 
@@ -212,7 +212,24 @@ namespace JALRAVIO.Cameras
         #region
         public void SetBalance(string color, uint value)
         {
-
+            // In simulation no camera exists, so nothing is written.
+            if (!_setting.IsSimulated)
+            {
+                switch (color)
+                {
+                    case "Red":
+                    case "Green":
+                    case "Blue":
+                        m_pMyCamera.MV_CC_SetEnumValue_NET("BalanceRatioSelector", (uint)(color == "Red" ? MyCamera.MV_CAM_BALANCERATIO_SELECTOR.MV_BALANCERATIO_SELECTOR_RED : color == "Green" ? MyCamera.MV_CAM_BALANCERATIO_SELECTOR.MV_BALANCERATIO_SELECTOR_GREEN : MyCamera.MV_CAM_BALANCERATIO_SELECTOR.MV_BALANCERATIO_SELECTOR_BLUE));
+                        m_pMyCamera.MV_CC_SetIntValue_NET("BalanceRatio", value);
+                        break;
+                    case "BlackLevel":
+                    case "Saturation":
+                    case "Hue":
+                        m_pMyCamera.MV_CC_SetIntValue_NET(color, value);
+                        break;
+                }
+            }
         }
         /// <summary>
         /// 获取Balance
@@ -486,7 +503,7 @@ namespace JALRAVIO.Cameras
         /// 检查状态，是否在正常模式
         /// </summary>
         /// <returns></returns>
-        public JALRAVIO.Entity.Status Checktatus()
+        public VI.Entity.Status Checktatus()
         {
             if (_setting.IsSimulated)
             {
@@ -514,11 +531,11 @@ namespace JALRAVIO.Cameras
         }
         public double GetExposureTime()
         {
-            return 0;
+            return _setting.ExposureTimeCurrent;
         }
         public double GetFps()
         {
-            return 0;
+            return _setting.Fps;
         }
         public double GetPixelSize()
         {
@@ -579,9 +596,9 @@ namespace JALRAVIO.Cameras
                 cell.ImageSource = dir;
 
 
-                // In simulation the image is ready at once, so events fire synchronously inside
-                // Trig.
-                EventInvoke(cell);
+                // In simulation the image is ready at once, so the latch is released here and
+                // TrigBlock raises the events without waiting.
+                allMainLatch?.Signal();
             }
             else
             {
