@@ -1,0 +1,80 @@
+using System;
+using VI.Entity.Cameras;
+using Xunit;
+
+namespace JALRAVIO.Cameras.Tests
+{
+    public class HikvisionCameraTests : StartTests
+    {
+        [Theory]
+        [InlineData("SoftwareTrg")]
+        [InlineData("HardwareTrg")]
+        public void GrabGivesEachCellTheCameraFrame(string trigMode)
+        {
+            Assert.Equal("TOK cell1 640x480x1; image cell1 640x480x1|TOK cell2 640x480x1; image cell2 640x480x1", Run(arg =>
+            {
+                Machine.CameraTrigMode = (CameraTrgMode)Enum.Parse(typeof(CameraTrgMode), arg);
+                CameraControl control = Control("Hikvision");
+                return Grab(control, "cell1") + "|" + Grab(control, "cell2");
+            }, trigMode));
+        }
+
+        [Theory]
+        [InlineData("BayerGB8")]
+        [InlineData("BayerBG8")]
+        [InlineData("BayerRG8")]
+        [InlineData("RGB8_Packed")]
+        public void ColourFramesBecomeThreeChannelImages(string pixelFormat)
+        {
+            Environment.SetEnvironmentVariable("MVCAM_PIXELFORMAT", pixelFormat);
+            Assert.Equal("image cell1 640x480x3", Run(arg => Grab(Control("Hikvision"), "cell1").Split(';')[1].Trim()));
+        }
+
+        [Fact]
+        public void RoiSetsTheFrameSize()
+        {
+            Run(arg =>
+            {
+                SetAndSave("海康相机", "RoiWidth", 320);
+                SetAndSave("海康相机", "RoiHeight", 240);
+                SetAndSave("海康相机", "RoiOffsetX", 100);
+                SetAndSave("海康相机", "RoiOffsetY", 200);
+                return 0;
+            });
+            Assert.Equal("image cell1 320x240x1", Run(arg => Grab(Control("Hikvision"), "cell1").Split(';')[1].Trim()));
+        }
+
+        [Theory]
+        [InlineData("3", "image cell1 640x480x1")]
+        [InlineData("4", "image cell1 no image")]
+        public void OpenIsRetriedReConnectionTimesTimes(string failures, string expected)
+        {
+            Run(arg =>
+            {
+                SetAndSave("海康相机", "ReconnectionDelay", 10);
+                return 0;
+            });
+            Environment.SetEnvironmentVariable("MVCAM_OPEN_FAILURES", failures);
+            Assert.Equal(expected, Run(arg =>
+            {
+                Machine.LineScanWaitTime = 300;
+                return Grab(Control("Hikvision"), "cell1").Split(';')[1].Trim();
+            }));
+        }
+
+        [Fact]
+        public void NoFrameWithinLineScanWaitTimeGivesTheCellNoImage()
+        {
+            Run(arg =>
+            {
+                SetAndSave("海康相机", "ExposureTimeCurrent", 2000000.0);
+                return 0;
+            });
+            Assert.Equal("TOK cell1 no image; image cell1 no image", Run(arg =>
+            {
+                Machine.LineScanWaitTime = 300;
+                return Grab(Control("Hikvision"), "cell1");
+            }));
+        }
+    }
+}
