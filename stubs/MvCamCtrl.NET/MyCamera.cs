@@ -40,7 +40,6 @@ namespace MvCamCtrl.NET
         private Dictionary<string, double> _nodes;
         private bool _open, _grabbing;
         private DateTime _lastFrame;
-        private uint _frameNum;
 
         public static int MV_CC_EnumDevices_NET(uint nTLayerType, ref MV_CC_DEVICE_INFO_LIST stDevList)
         {
@@ -49,7 +48,7 @@ namespace MvCamCtrl.NET
             stDevList.pDeviceInfo = new IntPtr[count];
             for (int i = 0; i < count; i++)
             {
-                MV_CC_DEVICE_INFO info = new MV_CC_DEVICE_INFO { nTLayerType = MV_GIGE_DEVICE, nDeviceIndex = (uint)i };
+                MV_CC_DEVICE_INFO info = new MV_CC_DEVICE_INFO { nDeviceIndex = (uint)i };
                 stDevList.pDeviceInfo[i] = Marshal.AllocHGlobal(Marshal.SizeOf(info));
                 Marshal.StructureToPtr(info, stDevList.pDeviceInfo[i], false);
             }
@@ -190,7 +189,6 @@ namespace MvCamCtrl.NET
                     nWidth = (ushort)_nodes["Width"],
                     nHeight = (ushort)_nodes["Height"],
                     enPixelType = (MvGvspPixelType)(uint)_nodes["PixelFormat"],
-                    nFrameNum = ++_frameNum,
                     nFrameLen = (uint)frame.Length,
                 };
                 return MV_OK;
@@ -272,7 +270,6 @@ namespace MvCamCtrl.NET
         [StructLayout(LayoutKind.Sequential)]
         public struct MV_CC_DEVICE_INFO
         {
-            public uint nTLayerType;
             public uint nDeviceIndex;
         }
 
@@ -292,7 +289,6 @@ namespace MvCamCtrl.NET
             public ushort nWidth;
             public ushort nHeight;
             public MvGvspPixelType enPixelType;
-            public uint nFrameNum;
             public uint nFrameLen;
         }
 
