@@ -228,13 +228,18 @@ namespace MvCamCtrl.NET
             lock (_lock)
             {
                 string key = Key(name);
-                bool fits = name == "Width" || name == "OffsetX" ? (name == "Width" ? value + _nodes["OffsetX"] : value + _nodes["Width"]) <= SensorWidth
-                    : name == "Height" || name == "OffsetY" ? (name == "Height" ? value + _nodes["OffsetY"] : value + _nodes["Height"]) <= SensorHeight : true;
-                if (!_open || !_nodes.ContainsKey(key) || !fits)
+                if (!_open || !_nodes.ContainsKey(key))
                 {
                     return Error;
                 }
+                double old = _nodes[key];
                 _nodes[key] = value;
+                // The region must stay on the sensor.
+                if (_nodes["OffsetX"] + _nodes["Width"] > SensorWidth || _nodes["OffsetY"] + _nodes["Height"] > SensorHeight)
+                {
+                    _nodes[key] = old;
+                    return Error;
+                }
                 Monitor.PulseAll(_lock);
                 return MV_OK;
             }
