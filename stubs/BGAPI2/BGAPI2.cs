@@ -1,11 +1,12 @@
 // Stand-in for the Baumer camera SDK's .NET interface (BGAPI2): a plain stand-in camera behind only
 // the members that BonmerCameraPart calls. One system, one interface, one device with a node map
-// that keeps what is written to it, and a data stream whose queued buffers are filled by a
-// software trigger (trigger mode on, acquisition started) with a known scene (channel c of pixel
-// x, y is x * (c + 1) + y, modulo 256), then handed out through the new-buffer event on another
-// thread or by GetFilledBuffer. Environment variables: BGAPI_PIXELFORMAT (Mono8 or RGB8, default
-// Mono8) and BGAPI_INCOMPLETE_FRAMES (how many first frames come incomplete, default 0). A
-// production machine references the vendor's own assembly instead.
+// that keeps what is written to it, and a data stream whose queued buffers are filled, once
+// acquisition is started, by a software trigger when trigger mode is on, or ten times a second
+// when it is off, with a known scene (channel c of pixel x, y is x * (c + 1) + y, modulo 256),
+// then handed out through the new-buffer event on another thread or by GetFilledBuffer.
+// Environment variables: BGAPI_PIXELFORMAT (Mono8 or RGB8, default Mono8) and
+// BGAPI_INCOMPLETE_FRAMES (how many first frames come incomplete, default 0). A production machine
+// references the vendor's own assembly instead.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -193,12 +194,14 @@ namespace BGAPI2
 
     public class DataStream
     {
+        private const int FrameRate = 10;
         private static int _incompleteFrames = int.TryParse(Environment.GetEnvironmentVariable("BGAPI_INCOMPLETE_FRAMES"), out _incompleteFrames) ? _incompleteFrames : 0;
         private readonly Device _device;
         private readonly ConcurrentQueue<Buffer> _queued = new ConcurrentQueue<Buffer>();
         private readonly BlockingCollection<Buffer> _filled = new BlockingCollection<Buffer>();
         private CancellationTokenSource _cancel = new CancellationTokenSource();
         private bool _acquiring, _eventHandler;
+        private Timer _freeRun;
 
         internal DataStream(Device device)
         {
@@ -223,6 +226,7 @@ namespace BGAPI2
         public void StartAcquisition()
         {
             _acquiring = true;
+            _freeRun = new Timer(state => Trigger("Off"), null, 0, 1000 / FrameRate);
         }
 
         public void RegisterNewBufferEvent(EventMode mode)
@@ -260,13 +264,13 @@ namespace BGAPI2
         }
 
         /// <summary>
-        /// Fills the next queued buffer with a frame and hands it out; with no buffer queued the
-        /// frame is lost.
+        /// Fills the next queued buffer with a frame and hands it out, when the trigger mode is
+        /// mode; with no buffer queued the frame is lost.
         /// </summary>
-        internal void Trigger()
+        internal void Trigger(string mode = "On")
         {
             Buffer buffer;
-            if (!_acquiring || !_device.Acquiring || (string)_device.RemoteNodeList["TriggerMode"].Value != "On" || !_queued.TryDequeue(out buffer))
+            if (!_acquiring || !_device.Acquiring || (string)_device.RemoteNodeList["TriggerMode"].Value != mode || !_queued.TryDequeue(out buffer))
             {
                 return;
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace JALRAVIO.Cameras.Tests
@@ -14,6 +15,21 @@ namespace JALRAVIO.Cameras.Tests
                 CameraControl control = Control("Bonmer");
                 return Grab(control, "cell1") + "|" + Grab(control, "cell2") + "|" + control.CheckStatus();
             }));
+        }
+
+        [Fact(Timeout = 20000)]
+        public async Task GrabWithTriggerModeOffTakesTheFreeRunningFrames()
+        {
+            Run(arg =>
+            {
+                SetAndSave("堡盟相机", "TRGMode", false);
+                return 0;
+            });
+            Assert.Equal("TOK cell1 640x480x1; image cell1 640x480x1|TOK cell2 640x480x1; image cell2 640x480x1", await Task.Run(() => Run(arg =>
+            {
+                CameraControl control = Control("Bonmer");
+                return Grab(control, "cell1") + "|" + Grab(control, "cell2");
+            })));
         }
 
         [Fact]
