@@ -78,7 +78,7 @@ namespace JALRAVIO.Cameras
         /// <summary>
         /// ROI高度
         /// </summary>
-        [Category("海康相机专用"), Description("ROI图像高度，为0则默认相机图像尺寸,只有长与宽均不为0时生效"), DisplayName("ROI图像宽度")]
+        [Category("海康相机专用"), Description("ROI图像高度，为0则默认相机图像尺寸,只有长与宽均不为0时生效"), DisplayName("ROI图像高度")]
         [PrivilegeBrowsable(UserGroup.Engineer)]
         [Browsable(true)]
         public int RoiHeight
@@ -101,7 +101,7 @@ namespace JALRAVIO.Cameras
         /// <summary>
         /// ROI坐标 起始点y
         /// </summary>
-        [Category("海康相机专用"), Description("ROI图像宽度，为0则默认相机起始坐标"), DisplayName("ROI图像起始Y坐标")]
+        [Category("海康相机专用"), Description("ROI图像起始Y坐标，为0则默认相机起始坐标"), DisplayName("ROI图像起始Y坐标")]
         [PrivilegeBrowsable(UserGroup.Engineer)]
         [Browsable(true)]
         public int RoiOffsetY
