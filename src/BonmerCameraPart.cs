@@ -267,7 +267,29 @@ namespace JALRAVIO.Cameras
             if (IsSimulated) return true;
             try
             {
-
+                // Stops acquisition, hands back the buffers and closes the stream, the device, the
+                // interfaces and the systems, so that the camera is free for the next open.
+                device.RemoteNodeList["AcquisitionStop"].Execute();
+                dataStream.StopAcquisition();
+                dataStream.NewBufferEvent -= DataStream_NewBufferEvent;
+                bufferList.DiscardAllBuffers();
+                while (bufferList.Count > 0)
+                {
+                    bufferList.RevokeBuffer(bufferList.Values.First());
+                }
+                dataStream.Close();
+                device.Close();
+                foreach (BGAPI2.System system in systemList.Values)
+                {
+                    foreach (var interf in system.Interfaces.Values)
+                    {
+                        if (interf.IsOpen)
+                        {
+                            interf.Close();
+                        }
+                    }
+                    system.Close();
+                }
             }
             catch (Exception e)
             {
@@ -287,7 +309,7 @@ namespace JALRAVIO.Cameras
 
         private void ShowException(Exception exception)
         {
-            HikvisionCameraPartSetting opSetting = (HikvisionCameraPartSetting)Settings;
+            BonmerCameraPartSetting opSetting = (BonmerCameraPartSetting)Settings;
         }
 
         public Status Checktatus()
@@ -449,9 +471,10 @@ namespace JALRAVIO.Cameras
         {
             Logger.InfoFormat("[相机][1s超时]等待反馈图像:");
             ResultTime = (DateTime.Now - TrgTime).TotalMilliseconds;
+            BGAPI2.Buffer bufferFilled = null;
+            Cell _cell = null;
             try
             {
-                BGAPI2.Buffer bufferFilled = null;
                 /*
                  * 采取特殊方式获取Buffer对象。对于C#及其他GC的语言，取走后需要在bufferFilled.QueueBuffer();
                  * C++未做实验
@@ -467,8 +490,9 @@ namespace JALRAVIO.Cameras
 
                 // Takes the cell queued by Trig. The queue has capacity 1, so each trigger pairs
                 // with exactly one arriving frame; a frame that arrives with no trigger queued
-                // blocks here until the next Trig enqueues.
-                Cell _cell = blockingQueue.Dequeue();
+                // blocks here until the next Trig enqueues. The events below report this cell, not
+                // the cell field, which a later Trig may already have replaced.
+                _cell = blockingQueue.Dequeue();
                 if (bufferFilled == null)
                 {
                     Logger.InfoFormat("[相机]图像等待超时(1000ms)");
@@ -504,14 +528,15 @@ namespace JALRAVIO.Cameras
                         // Non-Mono8 formats, such as Bayer or packed formats, are converted to
                         // interleaved BGR8 first so a single GenImageInterleaved call with "bgr"
                         // can build a 3-channel byte image.
-                        BGAPI2.Image transformedImage = imageProcessor.CreateImage((uint)bufferFilled.Width, (uint)bufferFilled.Height, bufferFilled.PixelFormat, bufferFilled.MemPtr, bufferFilled.SizeFilled);
-                        transformedImage = transformedImage.TransformImage(@"BGR8");
+                        BGAPI2.Image bufferImage = imageProcessor.CreateImage((uint)bufferFilled.Width, (uint)bufferFilled.Height, bufferFilled.PixelFormat, bufferFilled.MemPtr, bufferFilled.SizeFilled);
+                        BGAPI2.Image transformedImage = bufferImage.TransformImage(@"BGR8");
 
                         HObject _readImage;
                         //读取的是图片二进制流，非1
                         HOperatorSet.GenImageInterleaved(out _readImage, transformedImage.Buffer, "bgr", width, height, -1, "byte", 0, 0, 0, 0, -1, 0);
-                        // The transformed image holds its own native memory and is released here
-                        // once HALCON has built its image from it.
+                        // Both images hold native resources and are released here once HALCON has
+                        // built its image.
+                        bufferImage.Release();
                         transformedImage.Release();
                         _cell.Image = _readImage;
                     }
@@ -529,13 +554,16 @@ namespace JALRAVIO.Cameras
                 // Aborts any pending GetFilledBuffer wait so the stream is not left blocked after
                 // a failure.
                 dataStream.CancelGetFilledBuffer();
-                SendNullImage(cell);
+                // A buffer taken before the failure goes back to the stream, so the pool does not
+                // drain.
+                bufferFilled?.QueueBuffer();
+                SendNullImage(_cell);
 
             }
             finally
             {
-                SendNewTOK?.Invoke(cell);
-                NewImage?.Invoke(cell);
+                SendNewTOK?.Invoke(_cell);
+                NewImage?.Invoke(_cell);
                 TrgResetEvent.Set();
             }
         }
@@ -633,6 +661,14 @@ namespace JALRAVIO.Cameras
                     Logger.InfoFormat("[相机]" + this.GetType().Name + "触发异常");
                     Logger.InfoFormat("[相机]" + e.ToString());
                     isOk = false;
+                    // No frame comes for this trigger: unless a frame has already taken the cell,
+                    // it is taken back and handed on with no image, so TrigBlock returns.
+                    Cell queued;
+                    if (blockingQueue.TryDequeue(out queued))
+                    {
+                        SendNullImage(cell);
+                        EventInvoke(cell);
+                    }
                 }
             }
         }

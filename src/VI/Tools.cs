@@ -49,6 +49,19 @@ namespace VI.Tools
             return item;
         }
 
+        /// <summary>
+        /// 不等待地出队，队列为空时返回false
+        /// </summary>
+        public bool TryDequeue(out T item)
+        {
+            bool taken = _queue.TryTake(out item);
+            if (taken)
+            {
+                Log("出队");
+            }
+            return taken;
+        }
+
         private void Log(string action)
         {
             if (_isLog)

@@ -4,9 +4,9 @@
 // acquisition is started, by a software trigger when trigger mode is on, or ten times a second
 // when it is off, with a known scene (channel c of pixel x, y is x * (c + 1) + y, modulo 256),
 // then handed out through the new-buffer event on another thread or by GetFilledBuffer.
-// Environment variables: BGAPI_PIXELFORMAT (Mono8 or RGB8, default Mono8) and
-// BGAPI_INCOMPLETE_FRAMES (how many first frames come incomplete, default 0). A production machine
-// references the vendor's own assembly instead.
+// Environment variables: BGAPI_DEVICES (0 finds no camera, default 1), BGAPI_PIXELFORMAT (Mono8 or
+// RGB8, default Mono8) and BGAPI_INCOMPLETE_FRAMES (how many first frames come incomplete, default
+// 0). A production machine references the vendor's own assembly instead.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -31,9 +31,10 @@ namespace BGAPI2
 
         public void Refresh(ulong timeout = 0)
         {
-            if (Count == 0)
+            T found;
+            if (Count == 0 && (found = _find()) != null)
             {
-                Add(typeof(T).Name + Count, _find());
+                Add(typeof(T).Name + Count, found);
             }
         }
     }
@@ -52,7 +53,7 @@ namespace BGAPI2
 
     public class DeviceList : ObjectList<Device>
     {
-        internal DeviceList() : base(() => new Device()) { }
+        internal DeviceList() : base(() => Environment.GetEnvironmentVariable("BGAPI_DEVICES") == "0" ? null : new Device()) { }
     }
 
     public class DataStreamList : ObjectList<DataStream>
@@ -65,14 +66,16 @@ namespace BGAPI2
         public string DisplayName { get { return "Stand-in system"; } }
         public InterfaceList Interfaces { get; } = new InterfaceList();
         public void Open() { }
+        public void Close() { }
     }
 
     public class Interface
     {
         public string DisplayName { get { return "Stand-in interface"; } }
         public DeviceList Devices { get; } = new DeviceList();
-        public void Open() { }
-        public void Close() { }
+        public bool IsOpen { get; private set; }
+        public void Open() { IsOpen = true; }
+        public void Close() { IsOpen = false; }
     }
 
     public class Device
@@ -89,6 +92,7 @@ namespace BGAPI2
                 new Node("ExposureTime", 5000.0), new Node("TriggerMode", "Off"),
                 new Node("TriggerSoftware", null, null, () => DataStreams.Values.First().Trigger()),
                 new Node("AcquisitionStart", null, null, () => Acquiring = true),
+                new Node("AcquisitionStop", null, null, () => Acquiring = false),
                 new Node("LineSelector", "Line0"), new Node("LineSource", "Off"), new Node("LineInverter", false),
                 selector, new Node("BalanceRatio", 1.0, selector),
                 new Node("BlackLevel", 0.0), new Node("Saturation", 1.0), new Node("Hue", 0.0));
@@ -102,6 +106,11 @@ namespace BGAPI2
         public void Open()
         {
             IsOpen = true;
+        }
+
+        public void Close()
+        {
+            IsOpen = false;
         }
 
         public NodeMap GetRemoteNodeList()
@@ -223,10 +232,32 @@ namespace BGAPI2
             IsOpen = true;
         }
 
+        public void Close()
+        {
+            IsOpen = false;
+        }
+
         public void StartAcquisition()
         {
             _acquiring = true;
             _freeRun = new Timer(state => Trigger("Off"), null, 0, 1000 / FrameRate);
+        }
+
+        public void StopAcquisition()
+        {
+            _acquiring = false;
+            _freeRun.Dispose();
+        }
+
+        /// <summary>
+        /// Takes every buffer out of the queues; none is filled until it is queued again.
+        /// </summary>
+        internal void Discard()
+        {
+            Buffer buffer;
+            while (_queued.TryDequeue(out buffer) || _filled.TryTake(out buffer))
+            {
+            }
         }
 
         public void RegisterNewBufferEvent(EventMode mode)
@@ -312,6 +343,20 @@ namespace BGAPI2
         {
             buffer.Announce(_stream, Marshal.AllocHGlobal((int)_stream.PayloadSize));
             Add("Buffer" + Count, buffer);
+        }
+
+        public void DiscardAllBuffers()
+        {
+            _stream.Discard();
+        }
+
+        /// <summary>
+        /// Takes a buffer off the list and frees its memory.
+        /// </summary>
+        public void RevokeBuffer(Buffer buffer)
+        {
+            Remove(this.First(item => item.Value == buffer).Key);
+            Marshal.FreeHGlobal(buffer.MemPtr);
         }
     }
 

@@ -24,7 +24,7 @@ namespace JALRAVIO.Cameras.Tests
 
         protected StartTests()
         {
-            foreach (string name in new[] { "MVCAM_DEVICES", "MVCAM_OPEN_FAILURES", "MVCAM_PIXELFORMAT", "BGAPI_PIXELFORMAT", "BGAPI_INCOMPLETE_FRAMES" })
+            foreach (string name in new[] { "MVCAM_DEVICES", "MVCAM_OPEN_FAILURES", "MVCAM_PIXELFORMAT", "BGAPI_DEVICES", "BGAPI_PIXELFORMAT", "BGAPI_INCOMPLETE_FRAMES" })
             {
                 Environment.SetEnvironmentVariable(name, null);
             }
