@@ -186,7 +186,7 @@ namespace JALRAVIO.Cameras
             }
             catch (Exception ex)
             {
-                Logger.Warn("[相机]不存在", ex.InnerException);
+                Logger.Warn("[相机]不存在", ex);
                 // The method returns false on failure rather than rethrowing. Callers must check
                 // the result before using the camera.
                 return false;

@@ -90,7 +90,8 @@ namespace JALRAVIO.Cameras
                 }
             }
 
-            return true;
+            // With no camera opened, initialisation has failed.
+            return m_pMyCamera != null;
         }
 
         private void Init()
@@ -100,8 +101,8 @@ namespace JALRAVIO.Cameras
                 int nRet = MyCamera.MV_OK;
                 // ch:创建设备列表 | en:Create Device List
                 nRet = MyCamera.MV_CC_EnumDevices_NET(MyCamera.MV_GIGE_DEVICE | MyCamera.MV_USB_DEVICE, ref m_pDeviceList);
-                // Either an enumeration error or zero devices found leaves m_pMyCamera null, so
-                // OnInitialize will try Init again on its next call.
+                // Any failure below leaves m_pMyCamera null, so OnInitialize will try Init again on
+                // its next call.
                 if (0 != nRet || 0 == m_pDeviceList.nDeviceNum)
                 {
                     Logger.Info("***没有查找到相机***");
@@ -124,6 +125,7 @@ namespace JALRAVIO.Cameras
                 nRet = m_pMyCamera.MV_CC_CreateDevice_NET(ref device);
                 if (MyCamera.MV_OK != nRet)
                 {
+                    m_pMyCamera = null;
                     return;
                 }
 
@@ -153,6 +155,8 @@ namespace JALRAVIO.Cameras
                     if (MyCamera.MV_OK != nRet)
                     {
                         Logger.Info("***开启相机失败***");
+                        m_pMyCamera.MV_CC_DestroyDevice_NET();
+                        m_pMyCamera = null;
                         return;
                     }
                 }
@@ -212,8 +216,8 @@ namespace JALRAVIO.Cameras
         #region
         public void SetBalance(string color, uint value)
         {
-            // In simulation no camera exists, so nothing is written.
-            if (!_setting.IsSimulated)
+            // In simulation, or with no camera opened, nothing is written.
+            if (!_setting.IsSimulated && m_pMyCamera != null)
             {
                 switch (color)
                 {
@@ -238,8 +242,8 @@ namespace JALRAVIO.Cameras
         /// <returns>值或者0</returns>
         public int GetBalance(string itemName)
         {
-            // In simulation no camera exists, so 0 is returned without touching m_pMyCamera.
-            if (!_setting.IsSimulated)
+            // In simulation, or with no camera opened, 0 is returned without touching m_pMyCamera.
+            if (!_setting.IsSimulated && m_pMyCamera != null)
             {
                 MyCamera.MVCC_INTVALUE m_ptrDeviceInfo = new MyCamera.MVCC_INTVALUE();
                 switch (itemName)
@@ -357,9 +361,8 @@ namespace JALRAVIO.Cameras
             if (nRet == MyCamera.MV_OK)
             {
                 MyCamera.MV_FRAME_OUT_INFO_EX stFrameInfo = new MyCamera.MV_FRAME_OUT_INFO_EX();
-                // Each call allocates a fresh unmanaged buffer three times the payload size; the
-                // returned HALCON image from GenImage1Extern points into it with no clear
-                // procedure, so the memory must outlive the image.
+                // Each call allocates a fresh unmanaged buffer three times the payload size, freed
+                // on return, so each returned HALCON image is built as a copy of its own.
                 IntPtr pData = Marshal.AllocHGlobal((Int32)(g_nPayloadSize * 3));
                 UInt32 nDataSize = g_nPayloadSize * 3;
 
@@ -367,102 +370,109 @@ namespace JALRAVIO.Cameras
 
                 HalconDotNet.HObject ho_Image = new HalconDotNet.HObject();
                 IntPtr img = IntPtr.Zero;
-
-                // Waits up to 1000 ms for the frame produced by the software trigger above; on
-                // failure the method falls through and returns null.
-                nRet = m_pMyCamera.MV_CC_GetOneFrameTimeout_NET(pData, nDataSize, ref stFrameInfo, 1000);
-                if (nRet == MyCamera.MV_OK)
+                try
                 {
-                    Logger.Info(String.Format("采图成功:{0}", stFrameInfo.enPixelType));
-                    if (IsColorPixelFormat(stFrameInfo.enPixelType))
+                    // Waits up to 1000 ms for the frame produced by the software trigger above; on
+                    // failure the method falls through and returns null.
+                    nRet = m_pMyCamera.MV_CC_GetOneFrameTimeout_NET(pData, nDataSize, ref stFrameInfo, 1000);
+                    if (nRet == MyCamera.MV_OK)
                     {
-                        switch (stFrameInfo.enPixelType)
+                        Logger.Info(String.Format("采图成功:{0}", stFrameInfo.enPixelType));
+                        if (IsColorPixelFormat(stFrameInfo.enPixelType))
                         {
-                            case MyCamera.MvGvspPixelType.PixelType_Gvsp_BayerGB8:
-                                Logger.Info("当前为彩色相机GB8模式");
-                                img = pData;
-                                HalconDotNet.HOperatorSet.GenImage1Extern(
-                    out origImage, new HalconDotNet.HTuple("byte"),
-                    (HalconDotNet.HTuple)(Int32)stFrameInfo.nWidth,
-                    (HalconDotNet.HTuple)(Int32)stFrameInfo.nHeight,
-                    (HalconDotNet.HTuple)img,
-                    (HalconDotNet.HTuple)IntPtr.Zero);
-                                // IsBestFrame picks the direction-aware "bilinear_dir"
-                                // interpolation; otherwise plain "bilinear" is used. Both yield a
-                                // three-channel RGB image.
-                                if (_setting.IsBestFrame == true)
-                                {
-                                    HalconDotNet.HOperatorSet.CfaToRgb(origImage, out ho_Image, new HalconDotNet.HTuple("bayer_gb"), new HalconDotNet.HTuple("bilinear_dir"));
-                                }
-                                else
-                                {
-                                    HalconDotNet.HOperatorSet.CfaToRgb(origImage, out ho_Image, new HalconDotNet.HTuple("bayer_gb"), new HalconDotNet.HTuple("bilinear"));
-                                }
-                                return ho_Image;
+                            switch (stFrameInfo.enPixelType)
+                            {
+                                case MyCamera.MvGvspPixelType.PixelType_Gvsp_BayerGB8:
+                                    Logger.Info("当前为彩色相机GB8模式");
+                                    img = pData;
+                                    HalconDotNet.HOperatorSet.GenImage1Extern(
+                        out origImage, new HalconDotNet.HTuple("byte"),
+                        (HalconDotNet.HTuple)(Int32)stFrameInfo.nWidth,
+                        (HalconDotNet.HTuple)(Int32)stFrameInfo.nHeight,
+                        (HalconDotNet.HTuple)img,
+                        (HalconDotNet.HTuple)IntPtr.Zero);
+                                    // IsBestFrame picks the direction-aware "bilinear_dir"
+                                    // interpolation; otherwise plain "bilinear" is used. Both yield a
+                                    // three-channel RGB image.
+                                    if (_setting.IsBestFrame == true)
+                                    {
+                                        HalconDotNet.HOperatorSet.CfaToRgb(origImage, out ho_Image, new HalconDotNet.HTuple("bayer_gb"), new HalconDotNet.HTuple("bilinear_dir"));
+                                    }
+                                    else
+                                    {
+                                        HalconDotNet.HOperatorSet.CfaToRgb(origImage, out ho_Image, new HalconDotNet.HTuple("bayer_gb"), new HalconDotNet.HTuple("bilinear"));
+                                    }
+                                    return ho_Image;
 
-                            case MyCamera.MvGvspPixelType.PixelType_Gvsp_RGB8_Packed:
-                                Logger.Info("当前为彩色相机RGB模式");
-                                img = pData;
-                                HalconDotNet.HOperatorSet.GenImageInterleaved(
-                                    out origImage, (HalconDotNet.HTuple)img, "rgb",
-                                    (HalconDotNet.HTuple)(Int32)stFrameInfo.nWidth,
-                                    (HalconDotNet.HTuple)(Int32)stFrameInfo.nHeight,
-                                    -1, "byte", 0, 0, 0, 0, -1, 0);
-                                return origImage;
-                            case MyCamera.MvGvspPixelType.PixelType_Gvsp_BayerBG8:
-                                Logger.Info("当前为彩色相机BG8模式");
-                                img = pData;
-                                HalconDotNet.HOperatorSet.GenImage1Extern(
-                    out origImage, new HalconDotNet.HTuple("byte"),
-                    (HalconDotNet.HTuple)(Int32)stFrameInfo.nWidth,
-                    (HalconDotNet.HTuple)(Int32)stFrameInfo.nHeight,
-                    (HalconDotNet.HTuple)img,
-                    (HalconDotNet.HTuple)IntPtr.Zero);
-                                if (_setting.IsBestFrame == true)
-                                {
-                                    HalconDotNet.HOperatorSet.CfaToRgb(origImage, out ho_Image, new HalconDotNet.HTuple("bayer_bg"), new HalconDotNet.HTuple("bilinear_dir"));
-                                }
-                                else
-                                {
-                                    HalconDotNet.HOperatorSet.CfaToRgb(origImage, out ho_Image, new HalconDotNet.HTuple("bayer_bg"), new HalconDotNet.HTuple("bilinear"));
-                                }
-                                return ho_Image;
-                            case MyCamera.MvGvspPixelType.PixelType_Gvsp_BayerRG8:
-                                Logger.Info("当前为彩色相机RG8模式");
-                                img = pData;
-                                // The RG8 path converts into a newly allocated buffer of width ×
-                                // height × 3 + 2048 bytes, e.g. 2448 × 2048 × 3 + 2048 =
-                                // 15,042,560 bytes, but the demosaic below reads from origImage,
-                                // which was never filled here.
-                                stConverPixelParam.nWidth = stFrameInfo.nWidth;
-                                stConverPixelParam.nHeight = stFrameInfo.nHeight;
-                                stConverPixelParam.pSrcData = pData;
-                                stConverPixelParam.nSrcDataLen = stFrameInfo.nFrameLen;
-                                stConverPixelParam.enSrcPixelType = stFrameInfo.enPixelType;
-                                stConverPixelParam.enDstPixelType = MyCamera.MvGvspPixelType.PixelType_Gvsp_BayerRG8;
-                                stConverPixelParam.pDstBuffer = Marshal.AllocHGlobal(stFrameInfo.nWidth * stFrameInfo.nHeight * 3 + 2048);
-                                stConverPixelParam.nDstBufferSize = (uint)(stFrameInfo.nWidth * stFrameInfo.nHeight * 3) + 2048;
-                                m_pMyCamera.MV_CC_ConvertPixelType_NET(ref stConverPixelParam);
-                                HalconDotNet.HOperatorSet.CfaToRgb(origImage, out ho_Image, new HalconDotNet.HTuple("bayer_rg"), new HalconDotNet.HTuple("bilinear_dir"));
-                                return ho_Image;
-                            default:
-                                Logger.Info("相机图像格式不支持");
-                                return null;
+                                case MyCamera.MvGvspPixelType.PixelType_Gvsp_RGB8_Packed:
+                                    Logger.Info("当前为彩色相机RGB模式");
+                                    img = pData;
+                                    HalconDotNet.HOperatorSet.GenImageInterleaved(
+                                        out origImage, (HalconDotNet.HTuple)img, "rgb",
+                                        (HalconDotNet.HTuple)(Int32)stFrameInfo.nWidth,
+                                        (HalconDotNet.HTuple)(Int32)stFrameInfo.nHeight,
+                                        -1, "byte", 0, 0, 0, 0, -1, 0);
+                                    return origImage;
+                                case MyCamera.MvGvspPixelType.PixelType_Gvsp_BayerBG8:
+                                    Logger.Info("当前为彩色相机BG8模式");
+                                    img = pData;
+                                    HalconDotNet.HOperatorSet.GenImage1Extern(
+                        out origImage, new HalconDotNet.HTuple("byte"),
+                        (HalconDotNet.HTuple)(Int32)stFrameInfo.nWidth,
+                        (HalconDotNet.HTuple)(Int32)stFrameInfo.nHeight,
+                        (HalconDotNet.HTuple)img,
+                        (HalconDotNet.HTuple)IntPtr.Zero);
+                                    if (_setting.IsBestFrame == true)
+                                    {
+                                        HalconDotNet.HOperatorSet.CfaToRgb(origImage, out ho_Image, new HalconDotNet.HTuple("bayer_bg"), new HalconDotNet.HTuple("bilinear_dir"));
+                                    }
+                                    else
+                                    {
+                                        HalconDotNet.HOperatorSet.CfaToRgb(origImage, out ho_Image, new HalconDotNet.HTuple("bayer_bg"), new HalconDotNet.HTuple("bilinear"));
+                                    }
+                                    return ho_Image;
+                                case MyCamera.MvGvspPixelType.PixelType_Gvsp_BayerRG8:
+                                    Logger.Info("当前为彩色相机RG8模式");
+                                    img = pData;
+                                    // The RG8 path converts into a newly allocated buffer of width ×
+                                    // height × 3 + 2048 bytes, e.g. 2448 × 2048 × 3 + 2048 =
+                                    // 15,042,560 bytes, demosaics the converted frame and frees the
+                                    // buffer.
+                                    stConverPixelParam.nWidth = stFrameInfo.nWidth;
+                                    stConverPixelParam.nHeight = stFrameInfo.nHeight;
+                                    stConverPixelParam.pSrcData = pData;
+                                    stConverPixelParam.nSrcDataLen = stFrameInfo.nFrameLen;
+                                    stConverPixelParam.enSrcPixelType = stFrameInfo.enPixelType;
+                                    stConverPixelParam.enDstPixelType = MyCamera.MvGvspPixelType.PixelType_Gvsp_BayerRG8;
+                                    stConverPixelParam.pDstBuffer = Marshal.AllocHGlobal(stFrameInfo.nWidth * stFrameInfo.nHeight * 3 + 2048);
+                                    stConverPixelParam.nDstBufferSize = (uint)(stFrameInfo.nWidth * stFrameInfo.nHeight * 3) + 2048;
+                                    m_pMyCamera.MV_CC_ConvertPixelType_NET(ref stConverPixelParam);
+                                    HalconDotNet.HOperatorSet.GenImage1Extern(out origImage, new HalconDotNet.HTuple("byte"), (HalconDotNet.HTuple)(Int32)stFrameInfo.nWidth, (HalconDotNet.HTuple)(Int32)stFrameInfo.nHeight, (HalconDotNet.HTuple)stConverPixelParam.pDstBuffer, (HalconDotNet.HTuple)IntPtr.Zero);
+                                    HalconDotNet.HOperatorSet.CfaToRgb(origImage, out ho_Image, new HalconDotNet.HTuple("bayer_rg"), new HalconDotNet.HTuple("bilinear_dir"));
+                                    Marshal.FreeHGlobal(stConverPixelParam.pDstBuffer);
+                                    return ho_Image;
+                                default:
+                                    Logger.Info("相机图像格式不支持");
+                                    return null;
+                            }
+                        }
+                        else
+                        {
+                            Logger.Info("当前为黑白相机模式");
+                            img = pData;
+                            //转为Halcon格式，复制图像，因为缓冲区在返回时释放
+                            HalconDotNet.HOperatorSet.GenImage1(
+                      out origImage, new HalconDotNet.HTuple("byte"),
+                      (HalconDotNet.HTuple)(Int32)stFrameInfo.nWidth,
+                      (HalconDotNet.HTuple)(Int32)stFrameInfo.nHeight,
+                      (HalconDotNet.HTuple)img);
+                            return origImage;
                         }
                     }
-                    else
-                    {
-                        Logger.Info("当前为黑白相机模式");
-                        img = pData;
-                        //转为Halcon格式
-                        HalconDotNet.HOperatorSet.GenImage1Extern(
-                  out origImage, new HalconDotNet.HTuple("byte"),
-                  (HalconDotNet.HTuple)(Int32)stFrameInfo.nWidth,
-                  (HalconDotNet.HTuple)(Int32)stFrameInfo.nHeight,
-                  (HalconDotNet.HTuple)img,
-                  (HalconDotNet.HTuple)IntPtr.Zero);
-                        return origImage;
-                    }
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(pData);
                 }
             }
             return null;
@@ -479,7 +489,13 @@ namespace JALRAVIO.Cameras
             }
             try
             {
-
+                // Ends the receive thread, stops grabbing, and closes and destroys the device, so
+                // that it is free for the next open.
+                m_bGrabbing = false;
+                m_pMyCamera.MV_CC_StopGrabbing_NET();
+                m_pMyCamera.MV_CC_CloseDevice_NET();
+                m_pMyCamera.MV_CC_DestroyDevice_NET();
+                m_pMyCamera = null;
             }
             catch (Exception e)
             {
@@ -610,7 +626,8 @@ namespace JALRAVIO.Cameras
 
                 if (SystemSettingProvider.Provider.GetSystemSetting<AOISetting>().CameraTrigMode == CameraTrgMode.SoftwareTrg)
                 {
-                    nRet = m_pMyCamera.MV_CC_SetCommandValue_NET("TriggerSoftware");
+                    // With no camera opened, the trigger fails as for a camera that is offline.
+                    nRet = m_pMyCamera?.MV_CC_SetCommandValue_NET("TriggerSoftware") ?? MyCamera.MV_E_HANDLE;
 
                     if (nRet == MyCamera.MV_OK)
                         Logger.InfoFormat("[相机]{0}[{1}]", this.GetType().Name + "开始采集", cell.ID);
@@ -651,9 +668,9 @@ namespace JALRAVIO.Cameras
             // Waits at most LineScanWaitTime milliseconds; the latch is not disposed afterwards.
             allMainLatch.Wait(SystemSettingProvider.Provider.GetSystemSetting<AOISetting>().LineScanWaitTime);
 
-            // Checks the shared cell field, which the receive thread may have replaced with a new
-            // Cell, not necessarily the cell passed in.
-            if (this.cell.Image == null)
+            // Checks the cell passed in, the one the events hand on, not the shared cell field,
+            // which the receive thread may have replaced with a new Cell.
+            if (cell.Image == null)
             {
                 Logger.InfoFormat("[相机]采图超时{0},耗时{1}毫秒", cell.ID, (DateTime.Now - time).TotalMilliseconds);
                 // Events are raised on both timeout and success, so listeners must check whether
@@ -691,9 +708,8 @@ namespace JALRAVIO.Cameras
 
             UInt32 nDataSize = g_nPayloadSize * 3;
             IntPtr img = IntPtr.Zero;
-            // The loop runs while m_bGrabbing is true; it is set once before the thread starts and
-            // is never cleared in the shown code, so the thread stops only by a break or return
-            // below.
+            // The loop runs while m_bGrabbing is true; it is set before the thread starts and
+            // cleared at release, or the thread stops by a break below.
             while (m_bGrabbing)
             {
                 // Blocks up to 1000 ms per frame; any non-zero result simply retries the loop, so
@@ -813,10 +829,8 @@ namespace JALRAVIO.Cameras
                                 break;
                             default:
                                 Logger.Info("相机图像格式不支持");
-                                // An unsupported colour format ends the whole receive thread, not
-                                // just this frame, and the buffers below are not freed on this
-                                // path.
-                                return;
+                                // Only this frame is dropped; the thread goes on to the next one.
+                                continue;
                         }
 
                         // nRet is always zero at this point because the branch is only entered on
@@ -835,13 +849,12 @@ namespace JALRAVIO.Cameras
 
                         Logger.Info("当前为黑白相机模式");
                         img = pData;
-                        //转为Halcon格式
-                        HalconDotNet.HOperatorSet.GenImage1Extern(
+                        //转为Halcon格式，复制图像，因为下一帧会写入同一缓冲区
+                        HalconDotNet.HOperatorSet.GenImage1(
               out origImage, new HalconDotNet.HTuple("byte"),
               (HalconDotNet.HTuple)(Int32)stFrameInfo.nWidth,
               (HalconDotNet.HTuple)(Int32)stFrameInfo.nHeight,
-              (HalconDotNet.HTuple)img,
-              (HalconDotNet.HTuple)IntPtr.Zero);
+              (HalconDotNet.HTuple)img);
                         cell.Image = origImage;
                         if (allMainLatch != null && allMainLatch.CurrentCount > 0)
                             allMainLatch.Signal();
@@ -858,7 +871,7 @@ namespace JALRAVIO.Cameras
                 }
             }
 
-            // Buffers are freed only when the loop exits through a break.
+            // Buffers are freed when the loop ends.
             if (pData != IntPtr.Zero)
             {
                 Marshal.FreeHGlobal(pData);
@@ -867,7 +880,11 @@ namespace JALRAVIO.Cameras
             {
                 Marshal.FreeHGlobal(pDataForSaveImage);
             }
-            Marshal.FreeHGlobal(img);
+            // img points into pData, freed above, once a frame was taken.
+            if (img != pData)
+            {
+                Marshal.FreeHGlobal(img);
+            }
         }
 
         private void EventInvoke(Cell cell)

@@ -17,6 +17,7 @@ namespace MvCamCtrl.NET
     public class MyCamera
     {
         public const int MV_OK = 0;
+        public const int MV_E_HANDLE = unchecked((int)0x80000000);
         public const uint MV_GIGE_DEVICE = 1;
         public const uint MV_USB_DEVICE = 4;
         private const int Error = unchecked((int)0x80000001);
@@ -150,6 +151,41 @@ namespace MvCamCtrl.NET
                 _lastFrame = DateTime.Now;
                 Monitor.PulseAll(_lock);
                 return _open ? MV_OK : Error;
+            }
+        }
+
+        public int MV_CC_StopGrabbing_NET()
+        {
+            lock (_lock)
+            {
+                _grabbing = false;
+                _triggers.Clear();
+                Monitor.PulseAll(_lock);
+                return _open ? MV_OK : Error;
+            }
+        }
+
+        public int MV_CC_CloseDevice_NET()
+        {
+            lock (_lock)
+            {
+                bool open = _open;
+                _open = _grabbing = false;
+                Monitor.PulseAll(_lock);
+                return open ? MV_OK : Error;
+            }
+        }
+
+        /// <summary>
+        /// Forgets the device; it must be created again before the next open.
+        /// </summary>
+        public int MV_CC_DestroyDevice_NET()
+        {
+            lock (_lock)
+            {
+                _open = _grabbing = false;
+                _nodes = null;
+                return MV_OK;
             }
         }
 

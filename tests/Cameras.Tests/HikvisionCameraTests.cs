@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using VI.Entity.Cameras;
 using Xunit;
 
@@ -28,6 +30,43 @@ namespace JALRAVIO.Cameras.Tests
         {
             Environment.SetEnvironmentVariable("MVCAM_PIXELFORMAT", pixelFormat);
             Assert.Equal("image cell1 640x480x3", Run(arg => Grab(Control("Hikvision"), "cell1").Split(';')[1].Trim()));
+        }
+
+        [Fact]
+        public void AColourFormatWithoutACaseDropsEachFrameButNotTheReceiveThread()
+        {
+            Environment.SetEnvironmentVariable("MVCAM_PIXELFORMAT", "BGR8_Packed");
+            Assert.Equal("image cell1 no image|image cell2 no image", Run(arg =>
+            {
+                Machine.LineScanWaitTime = 300;
+                CameraControl control = Control("Hikvision");
+                return Grab(control, "cell1").Split(';')[1].Trim() + "|" + Grab(control, "cell2").Split(';')[1].Trim();
+            }));
+            Assert.Equal(2, File.ReadAllLines(Log).Count(l => l.Contains("相机图像格式不支持")));
+        }
+
+        [Fact]
+        public void LineTriggerFramesGoToNewCellsSoTheCellPassedInIsLoggedAsTimedOut()
+        {
+            Assert.Equal("TOK cell1 no image; image cell1 no image", Run(arg =>
+            {
+                Machine.CameraTrigMode = CameraTrgMode.LineTrg;
+                return Grab(Control("Hikvision"), "cell1");
+            }));
+            Assert.Contains(File.ReadAllLines(Log), l => l.Contains("[相机]采图超时cell1"));
+        }
+
+        [Fact]
+        public void NoCameraFoundGivesTheCellNoImageAndNoColourBalance()
+        {
+            Environment.SetEnvironmentVariable("MVCAM_DEVICES", "0");
+            Assert.Equal("TOK cell1 no image; image cell1 no image|0", Run(arg =>
+            {
+                Machine.LineScanWaitTime = 300;
+                CameraControl control = Control("Hikvision");
+                control.SetColorBalance("Red", 1100);
+                return Grab(control, "cell1") + "|" + control.GetColorBalance("Red");
+            }));
         }
 
         [Fact]
