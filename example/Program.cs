@@ -14,13 +14,13 @@ namespace JALRAVIO.Cameras.Example
         private static int Main(string[] args)
         {
             SystemSettingProvider.Provider.GetSystemSetting<AOISetting>().MainCameras = (CameraType)Enum.Parse(typeof(CameraType), args[0]);
-            CameraControl control = new CameraControl();
             CameraInfo info = new CameraInfo();
             if (info.getCurrentCameraName() == "无")
             {
                 Console.WriteLine("[相机]不存在");
                 return 1;
             }
+            CameraControl control = new CameraControl();
             bool startedSimulated = control.GetCameraStatus();
             control.SetCameraSumlite(args.Length > 1);
             if (args.Length > 1)

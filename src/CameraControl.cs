@@ -27,8 +27,8 @@ namespace JALRAVIO.Cameras
         private static AOISetting _setting = SystemSettingProvider.Provider.GetSystemSetting<AOISetting>();
 
         /// <summary>
-        /// Picks the camera and hooks its events. If selection fails, no handlers are attached, so
-        /// GetImageSuccess and TOKSuccess never fire.
+        /// Picks the camera and hooks its events. If selection fails, it throws, so no instance is
+        /// left without a camera.
         /// </summary>
         public CameraControl()
         {
@@ -42,6 +42,10 @@ namespace JALRAVIO.Cameras
                 // 相机在启动的时候绑定了相关的操作
                 _camera.NewImage += NewImage;
                 _camera.SendNewTOK += NewTOK;
+            }
+            else
+            {
+                throw new InvalidOperationException("[相机]不存在");
             }
         }
 

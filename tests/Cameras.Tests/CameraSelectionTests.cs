@@ -26,7 +26,18 @@ namespace JALRAVIO.Cameras.Tests
         [Fact]
         public void ACameraTypeWithoutAPartSelectsNone()
         {
-            Assert.Equal("False 无", Run(arg => Control("SVCam").InitCamera() + " " + new CameraInfo().getCurrentCameraName()));
+            Assert.Equal("[相机]不存在 无", Run(arg =>
+            {
+                try
+                {
+                    Control("SVCam");
+                    return "created";
+                }
+                catch (System.InvalidOperationException ex)
+                {
+                    return ex.Message + " " + new CameraInfo().getCurrentCameraName();
+                }
+            }));
         }
     }
 }
