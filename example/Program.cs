@@ -2,6 +2,7 @@ using System;
 using HalconDotNet;
 using VI.Core;
 using VI.Entity;
+using VI.Parts;
 
 namespace JALRAVIO.Cameras.Example
 {
@@ -45,6 +46,7 @@ namespace JALRAVIO.Cameras.Example
                 }
             }
             Console.WriteLine("相机：{0}，模拟：{1}，曝光时间：{2}，帧率：{3}，状态：{4}", info.getCurrentCameraName(), info.GetCameraIsSimulate(), info.GetCameraExposureTime(), info.GetCameraFPS(), control.CheckStatus());
+            PartFactory.Release();
             return 0;
         }
 

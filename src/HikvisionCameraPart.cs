@@ -36,6 +36,7 @@ namespace JALRAVIO.Cameras
         private MyCamera m_pMyCamera = null;
 
         bool m_bGrabbing = false;
+        System.Threading.Thread hReceiveThread;
 
         MyCamera.MV_PIXEL_CONVERT_PARAM stConverPixelParam = new MyCamera.MV_PIXEL_CONVERT_PARAM();
 
@@ -195,7 +196,7 @@ namespace JALRAVIO.Cameras
 
             // The receive thread is started before trigger settings are written and before
             // grabbing starts; it reads g_nPayloadSize, so that value must be set first.
-            System.Threading.Thread hReceiveThread = new System.Threading.Thread(ReceiveImageWorkThread);
+            hReceiveThread = new System.Threading.Thread(ReceiveImageWorkThread);
             hReceiveThread.IsBackground = true;
             hReceiveThread.Start(m_pMyCamera);
 
@@ -489,10 +490,12 @@ namespace JALRAVIO.Cameras
             }
             try
             {
-                // Ends the receive thread, stops grabbing, and closes and destroys the device, so
-                // that it is free for the next open.
+                // Ends the receive loop, stops grabbing and waits for the receive thread, then
+                // closes and destroys the device, so that it is free for the next open and the
+                // thread never reads a closed or null camera.
                 m_bGrabbing = false;
                 m_pMyCamera.MV_CC_StopGrabbing_NET();
+                hReceiveThread?.Join();
                 m_pMyCamera.MV_CC_CloseDevice_NET();
                 m_pMyCamera.MV_CC_DestroyDevice_NET();
                 m_pMyCamera = null;

@@ -61,6 +61,11 @@ namespace VI.Parts
         {
             return OnInitialize();
         }
+
+        internal bool Release()
+        {
+            return OnRelease();
+        }
     }
 
     /// <summary>
@@ -155,6 +160,20 @@ namespace VI.Parts
         public static T Get<T>()
         {
             return GetParts<T>().Values.FirstOrDefault();
+        }
+
+        /// <summary>
+        /// 释放已创建的部件；整机程序退出时调用
+        /// </summary>
+        public static void Release()
+        {
+            if (Parts.IsValueCreated)
+            {
+                foreach (PartBase part in Parts.Value.Values)
+                {
+                    part.Release();
+                }
+            }
         }
 
         /// <summary>

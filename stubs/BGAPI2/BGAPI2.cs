@@ -243,10 +243,16 @@ namespace BGAPI2
             _freeRun = new Timer(state => Trigger("Off"), null, 0, 1000 / FrameRate);
         }
 
+        /// <summary>
+        /// Waits for a frame being filled, so that no buffer is written once it returns.
+        /// </summary>
         public void StopAcquisition()
         {
-            _acquiring = false;
-            _freeRun.Dispose();
+            lock (_queued)
+            {
+                _acquiring = false;
+                _freeRun.Dispose();
+            }
         }
 
         /// <summary>
@@ -299,6 +305,14 @@ namespace BGAPI2
         /// mode; with no buffer queued the frame is lost.
         /// </summary>
         internal void Trigger(string mode = "On")
+        {
+            lock (_queued)
+            {
+                Fill(mode);
+            }
+        }
+
+        private void Fill(string mode)
         {
             Buffer buffer;
             if (!_acquiring || !_device.Acquiring || (string)_device.RemoteNodeList["TriggerMode"].Value != mode || !_queued.TryDequeue(out buffer))

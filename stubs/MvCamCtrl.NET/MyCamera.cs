@@ -190,7 +190,8 @@ namespace MvCamCtrl.NET
         }
 
         /// <summary>
-        /// Copies the next frame into pData, waiting up to nMsec milliseconds for it.
+        /// Copies the next frame into pData, waiting up to nMsec milliseconds for it; while grabbing
+        /// is stopped no frame comes, so it fails at once.
         /// </summary>
         public int MV_CC_GetOneFrameTimeout_NET(IntPtr pData, uint nDataSize, ref MV_FRAME_OUT_INFO_EX pFrameInfo, int nMsec)
         {
@@ -199,8 +200,12 @@ namespace MvCamCtrl.NET
                 DateTime deadline = DateTime.Now.AddMilliseconds(nMsec);
                 while (true)
                 {
+                    if (!_grabbing)
+                    {
+                        return NoData;
+                    }
                     bool triggered = _nodes != null && _nodes["TriggerMode"] == (uint)MV_CAM_TRIGGER_MODE.MV_TRIGGER_MODE_ON;
-                    DateTime? ready = !_grabbing ? (DateTime?)null : triggered ? (_triggers.Count > 0 ? _triggers.Peek() : (DateTime?)null)
+                    DateTime? ready = triggered ? (_triggers.Count > 0 ? _triggers.Peek() : (DateTime?)null)
                         : _lastFrame.AddMilliseconds(Math.Max(1000 / _nodes["AcquisitionFrameRate"], _nodes["ExposureTime"] / 1000));
                     DateTime now = DateTime.Now;
                     if (ready <= now)

@@ -17,6 +17,11 @@ namespace JALRAVIO.Cameras.Tests
             {
                 Machine.CameraTrigMode = (CameraTrgMode)Enum.Parse(typeof(CameraTrgMode), arg);
                 CameraControl control = Control("Hikvision");
+                // 外触发时相机一开始就出帧，第一帧在触发前到达并生成自己的cell；等它生成后再采，免得它盖掉cell1
+                while (arg == "HardwareTrg" && !new StreamReader(new FileStream(Log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)).ReadToEnd().Contains("生成新cell"))
+                {
+                    System.Threading.Thread.Sleep(50);
+                }
                 return Grab(control, "cell1") + "|" + Grab(control, "cell2");
             }, trigMode));
         }

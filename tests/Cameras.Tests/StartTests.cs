@@ -14,7 +14,8 @@ using Xunit;
 namespace JALRAVIO.Cameras.Tests
 {
     /// <summary>
-    /// 程序的一次启动：在新的应用程序域中运行，部件由部件清单创建，设置从各自的文件读取。
+    /// 程序的一次启动：在新的应用程序域中运行，部件由部件清单创建，设置从各自的文件读取，
+    /// 结束时像整机程序退出一样释放部件。
     /// 每个测试开始时清除上次启动留下的设置文件、相机日志和替身相机的环境变量。
     /// </summary>
     public abstract class StartTests
@@ -118,6 +119,10 @@ namespace JALRAVIO.Cameras.Tests
                 catch (TargetInvocationException e)
                 {
                     throw new Exception(e.InnerException.ToString());
+                }
+                finally
+                {
+                    PartFactory.Release();
                 }
             }
         }
