@@ -204,7 +204,7 @@ namespace MvCamCtrl.NET
                     {
                         return NoData;
                     }
-                    bool triggered = _nodes != null && _nodes["TriggerMode"] == (uint)MV_CAM_TRIGGER_MODE.MV_TRIGGER_MODE_ON;
+                    bool triggered = _nodes["TriggerMode"] == (uint)MV_CAM_TRIGGER_MODE.MV_TRIGGER_MODE_ON;
                     DateTime? ready = triggered ? (_triggers.Count > 0 ? _triggers.Peek() : (DateTime?)null)
                         : _lastFrame.AddMilliseconds(Math.Max(1000 / _nodes["AcquisitionFrameRate"], _nodes["ExposureTime"] / 1000));
                     DateTime now = DateTime.Now;
