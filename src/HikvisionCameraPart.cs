@@ -334,18 +334,18 @@ namespace JALRAVIO.Cameras
             }
             catch (Exception)
             {
-                Logger.InfoFormat("设置曝光时间出错", new object[0]);
+                Logger.InfoFormat("设置曝光时间出错");
             }
 
             // An exception leaves nRet at 0, which equals MV_OK, so a parse failure is still
             // logged as success here.
             if (nRet != MyCamera.MV_OK)
             {
-                Logger.InfoFormat("***设置曝光时间失败***", new object[0]);
+                Logger.InfoFormat("***设置曝光时间失败***");
             }
             else
             {
-                Logger.InfoFormat("***设置曝光时间成功***", new object[0]);
+                Logger.InfoFormat("***设置曝光时间成功***");
             }
         }
 
