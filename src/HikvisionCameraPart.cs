@@ -104,7 +104,7 @@ namespace JALRAVIO.Cameras
                 nRet = MyCamera.MV_CC_EnumDevices_NET(MyCamera.MV_GIGE_DEVICE | MyCamera.MV_USB_DEVICE, ref m_pDeviceList);
                 // Any failure below leaves m_pMyCamera null, so OnInitialize will try Init again on
                 // its next call.
-                if (0 != nRet || 0 == m_pDeviceList.nDeviceNum)
+                if (MyCamera.MV_OK != nRet || 0 == m_pDeviceList.nDeviceNum)
                 {
                     Logger.Info("***没有查找到相机***");
                     return;
@@ -719,7 +719,7 @@ namespace JALRAVIO.Cameras
                 // a timeout while waiting for a trigger is the normal idle path.
                 nRet = m_pMyCamera.MV_CC_GetOneFrameTimeout_NET(pData, nDataSize, ref stFrameInfo, 1000);
 
-                if (nRet == 0)
+                if (nRet == MyCamera.MV_OK)
                 {
                     // A fresh Cell with an incrementing ID is created when no cell has been handed
                     // in by Trig, when the trigger mode is LineTrg, or when it is None; otherwise
