@@ -143,7 +143,7 @@ namespace JALRAVIO.Cameras
                     for (int i = 0; i < reConnectTimes; i++)
                     {
                         Logger.Info(string.Format("开始第{0}次重新连接相机", i.ToString()));
-                        System.Threading.Thread.Sleep((int)(reConnectDelay));
+                        System.Threading.Thread.Sleep(reConnectDelay);
                         nRet = m_pMyCamera.MV_CC_OpenDevice_NET();
                         if (nRet == MyCamera.MV_OK)
                         {
