@@ -388,10 +388,10 @@ namespace JALRAVIO.Cameras
                                     img = pData;
                                     HalconDotNet.HOperatorSet.GenImage1Extern(
                         out origImage, new HalconDotNet.HTuple("byte"),
-                        (HalconDotNet.HTuple)(Int32)stFrameInfo.nWidth,
-                        (HalconDotNet.HTuple)(Int32)stFrameInfo.nHeight,
-                        (HalconDotNet.HTuple)img,
-                        (HalconDotNet.HTuple)IntPtr.Zero);
+                        stFrameInfo.nWidth,
+                        stFrameInfo.nHeight,
+                        img,
+                        IntPtr.Zero);
                                     // IsBestFrame picks the direction-aware "bilinear_dir"
                                     // interpolation; otherwise plain "bilinear" is used. Both yield a
                                     // three-channel RGB image.
@@ -409,9 +409,9 @@ namespace JALRAVIO.Cameras
                                     Logger.Info("当前为彩色相机RGB模式");
                                     img = pData;
                                     HalconDotNet.HOperatorSet.GenImageInterleaved(
-                                        out origImage, (HalconDotNet.HTuple)img, "rgb",
-                                        (HalconDotNet.HTuple)(Int32)stFrameInfo.nWidth,
-                                        (HalconDotNet.HTuple)(Int32)stFrameInfo.nHeight,
+                                        out origImage, img, "rgb",
+                                        stFrameInfo.nWidth,
+                                        stFrameInfo.nHeight,
                                         -1, "byte", 0, 0, 0, 0, -1, 0);
                                     return origImage;
                                 case MyCamera.MvGvspPixelType.PixelType_Gvsp_BayerBG8:
@@ -419,10 +419,10 @@ namespace JALRAVIO.Cameras
                                     img = pData;
                                     HalconDotNet.HOperatorSet.GenImage1Extern(
                         out origImage, new HalconDotNet.HTuple("byte"),
-                        (HalconDotNet.HTuple)(Int32)stFrameInfo.nWidth,
-                        (HalconDotNet.HTuple)(Int32)stFrameInfo.nHeight,
-                        (HalconDotNet.HTuple)img,
-                        (HalconDotNet.HTuple)IntPtr.Zero);
+                        stFrameInfo.nWidth,
+                        stFrameInfo.nHeight,
+                        img,
+                        IntPtr.Zero);
                                     if (_setting.IsBestFrame == true)
                                     {
                                         HalconDotNet.HOperatorSet.CfaToRgb(origImage, out ho_Image, new HalconDotNet.HTuple("bayer_bg"), new HalconDotNet.HTuple("bilinear_dir"));
@@ -448,7 +448,7 @@ namespace JALRAVIO.Cameras
                                     stConverPixelParam.pDstBuffer = Marshal.AllocHGlobal(stFrameInfo.nWidth * stFrameInfo.nHeight * 3 + 2048);
                                     stConverPixelParam.nDstBufferSize = (uint)(stFrameInfo.nWidth * stFrameInfo.nHeight * 3) + 2048;
                                     m_pMyCamera.MV_CC_ConvertPixelType_NET(ref stConverPixelParam);
-                                    HalconDotNet.HOperatorSet.GenImage1Extern(out origImage, new HalconDotNet.HTuple("byte"), (HalconDotNet.HTuple)(Int32)stFrameInfo.nWidth, (HalconDotNet.HTuple)(Int32)stFrameInfo.nHeight, (HalconDotNet.HTuple)stConverPixelParam.pDstBuffer, (HalconDotNet.HTuple)IntPtr.Zero);
+                                    HalconDotNet.HOperatorSet.GenImage1Extern(out origImage, new HalconDotNet.HTuple("byte"), stFrameInfo.nWidth, stFrameInfo.nHeight, stConverPixelParam.pDstBuffer, IntPtr.Zero);
                                     HalconDotNet.HOperatorSet.CfaToRgb(origImage, out ho_Image, new HalconDotNet.HTuple("bayer_rg"), new HalconDotNet.HTuple("bilinear_dir"));
                                     Marshal.FreeHGlobal(stConverPixelParam.pDstBuffer);
                                     return ho_Image;
@@ -464,9 +464,9 @@ namespace JALRAVIO.Cameras
                             //转为Halcon格式，复制图像，因为缓冲区在返回时释放
                             HalconDotNet.HOperatorSet.GenImage1(
                       out origImage, new HalconDotNet.HTuple("byte"),
-                      (HalconDotNet.HTuple)(Int32)stFrameInfo.nWidth,
-                      (HalconDotNet.HTuple)(Int32)stFrameInfo.nHeight,
-                      (HalconDotNet.HTuple)img);
+                      stFrameInfo.nWidth,
+                      stFrameInfo.nHeight,
+                      img);
                             return origImage;
                         }
                     }
@@ -750,10 +750,10 @@ namespace JALRAVIO.Cameras
                                 img = pData;
                                 HalconDotNet.HOperatorSet.GenImage1Extern(
                                     out origImage, new HalconDotNet.HTuple("byte"),
-                                    (HalconDotNet.HTuple)(Int32)stFrameInfo.nWidth,
-                                    (HalconDotNet.HTuple)(Int32)stFrameInfo.nHeight,
-                                    (HalconDotNet.HTuple)img,
-                                    (HalconDotNet.HTuple)IntPtr.Zero);
+                                    stFrameInfo.nWidth,
+                                    stFrameInfo.nHeight,
+                                    img,
+                                    IntPtr.Zero);
                                 if (_setting.IsBestFrame == true)
                                 {
                                     HalconDotNet.HOperatorSet.CfaToRgb(origImage, out ho_Image, new HalconDotNet.HTuple("bayer_gb"), new HalconDotNet.HTuple("bilinear_dir"));
@@ -776,9 +776,9 @@ namespace JALRAVIO.Cameras
                                 Logger.Info("当前为彩色相机RGB模式");
                                 img = pData;
                                 HalconDotNet.HOperatorSet.GenImageInterleaved(
-                                    out origImage, (HalconDotNet.HTuple)img, "rgb",
-                                    (HalconDotNet.HTuple)(Int32)stFrameInfo.nWidth,
-                                    (HalconDotNet.HTuple)(Int32)stFrameInfo.nHeight,
+                                    out origImage, img, "rgb",
+                                    stFrameInfo.nWidth,
+                                    stFrameInfo.nHeight,
                                     -1, "byte", 0, 0, 0, 0, -1, 0);
                                 cell.Image = origImage;
                                 if (allMainLatch != null && allMainLatch.CurrentCount > 0)
@@ -789,10 +789,10 @@ namespace JALRAVIO.Cameras
                                 img = pData;
                                 HalconDotNet.HOperatorSet.GenImage1Extern(
                                     out origImage, new HalconDotNet.HTuple("byte"),
-                                    (HalconDotNet.HTuple)(Int32)stFrameInfo.nWidth,
-                                    (HalconDotNet.HTuple)(Int32)stFrameInfo.nHeight,
-                                    (HalconDotNet.HTuple)img,
-                                    (HalconDotNet.HTuple)IntPtr.Zero);
+                                    stFrameInfo.nWidth,
+                                    stFrameInfo.nHeight,
+                                    img,
+                                    IntPtr.Zero);
                                 if (_setting.IsBestFrame == true)
                                 {
                                     HalconDotNet.HOperatorSet.CfaToRgb(origImage, out ho_Image, new HalconDotNet.HTuple("bayer_bg"), new HalconDotNet.HTuple("bilinear_dir"));
@@ -812,10 +812,10 @@ namespace JALRAVIO.Cameras
                                 img = pData;
                                 HalconDotNet.HOperatorSet.GenImage1Extern(
                                     out origImage, new HalconDotNet.HTuple("byte"),
-                                    (HalconDotNet.HTuple)(Int32)stFrameInfo.nWidth,
-                                    (HalconDotNet.HTuple)(Int32)stFrameInfo.nHeight,
-                                    (HalconDotNet.HTuple)img,
-                                    (HalconDotNet.HTuple)IntPtr.Zero);
+                                    stFrameInfo.nWidth,
+                                    stFrameInfo.nHeight,
+                                    img,
+                                    IntPtr.Zero);
                                 if (_setting.IsBestFrame)
                                 {
                                     HalconDotNet.HOperatorSet.CfaToRgb(origImage, out ho_Image, new HalconDotNet.HTuple("bayer_rg"), new HalconDotNet.HTuple("bilinear_dir"));
@@ -855,9 +855,9 @@ namespace JALRAVIO.Cameras
                         //转为Halcon格式，复制图像，因为下一帧会写入同一缓冲区
                         HalconDotNet.HOperatorSet.GenImage1(
               out origImage, new HalconDotNet.HTuple("byte"),
-              (HalconDotNet.HTuple)(Int32)stFrameInfo.nWidth,
-              (HalconDotNet.HTuple)(Int32)stFrameInfo.nHeight,
-              (HalconDotNet.HTuple)img);
+              stFrameInfo.nWidth,
+              stFrameInfo.nHeight,
+              img);
                         cell.Image = origImage;
                         if (allMainLatch != null && allMainLatch.CurrentCount > 0)
                             allMainLatch.Signal();
