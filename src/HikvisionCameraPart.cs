@@ -246,38 +246,38 @@ namespace JALRAVIO.Cameras
             // In simulation, or with no camera opened, 0 is returned without touching m_pMyCamera.
             if (!_setting.IsSimulated && m_pMyCamera != null)
             {
-                MyCamera.MVCC_INTVALUE m_ptrDeviceInfo = new MyCamera.MVCC_INTVALUE();
+                MyCamera.MVCC_INTVALUE stParam = new MyCamera.MVCC_INTVALUE();
                 switch (itemName)
                 {
                     case "Red":
                         {
                             m_pMyCamera.MV_CC_SetEnumValue_NET("BalanceRatioSelector", (uint)MyCamera.MV_CAM_BALANCERATIO_SELECTOR.MV_BALANCERATIO_SELECTOR_RED);
-                            m_pMyCamera.MV_CC_GetIntValue_NET("BalanceRatio", ref m_ptrDeviceInfo);
+                            m_pMyCamera.MV_CC_GetIntValue_NET("BalanceRatio", ref stParam);
                             break;
                         }
                     case "Green":
                         {
                             m_pMyCamera.MV_CC_SetEnumValue_NET("BalanceRatioSelector", (uint)MyCamera.MV_CAM_BALANCERATIO_SELECTOR.MV_BALANCERATIO_SELECTOR_GREEN);
-                            m_pMyCamera.MV_CC_GetIntValue_NET("BalanceRatio", ref m_ptrDeviceInfo);
+                            m_pMyCamera.MV_CC_GetIntValue_NET("BalanceRatio", ref stParam);
                             break;
                         }
                     case "Blue":
                         {
                             m_pMyCamera.MV_CC_SetEnumValue_NET("BalanceRatioSelector", (uint)MyCamera.MV_CAM_BALANCERATIO_SELECTOR.MV_BALANCERATIO_SELECTOR_BLUE);
-                            m_pMyCamera.MV_CC_GetIntValue_NET("BalanceRatio", ref m_ptrDeviceInfo);
+                            m_pMyCamera.MV_CC_GetIntValue_NET("BalanceRatio", ref stParam);
                             break;
                         }
                     case "BlackLevel":
                     case "Saturation":
                     case "Hue":
                         {
-                            m_pMyCamera.MV_CC_GetIntValue_NET(itemName, ref m_ptrDeviceInfo);
+                            m_pMyCamera.MV_CC_GetIntValue_NET(itemName, ref stParam);
                             break;
                         }
                 }
                 // An unrecognised item name skips the switch and returns the zero-initialised
                 // nCurValue.
-                return (int)m_ptrDeviceInfo.nCurValue;
+                return (int)stParam.nCurValue;
             }
             else
             {
