@@ -656,7 +656,7 @@ namespace JALRAVIO.Cameras
 
         public void TrigBlock(Cell cell)
         {
-            // TrgResetEvent is reset here but is never set or waited on in the shown code.
+            // TrgResetEvent is reset here but is never set or waited on.
             TrgResetEvent.Reset();
             // Waits TokTime milliseconds before triggering.
             Thread.Sleep(_setting.TokTime);
